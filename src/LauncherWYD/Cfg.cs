@@ -10,7 +10,7 @@ namespace PelnoLin
     {
         // Endereco do manifesto de atualizacao.
         // Com o endereco EM BRANCO a atualizacao fica desligada.
-        public static readonly string ManifestUrl = "https://dl.pelnolin.example/c-YOUR_TOKEN/manifest.json";
+        public static string ManifestUrl { get { return Environment.GetEnvironmentVariable("PELNOLIN_MANIFEST") ?? "https://dl.pelnolin.example/c-YOUR_TOKEN/manifest.json"; } }
         public static bool AtualizacaoLigada { get { return ManifestUrl.Length > 0; } }
         public const string CanalSemAtualizacao = "PELNOLIN";
         public static bool Instalado { get { return File.Exists(Path.Combine(PastaExe, "instalacao.txt")); } }
