@@ -43,10 +43,7 @@ namespace PelnoLin
             string servida = Pastas.Nova();
             File.Copy(Path.Combine(Pastas.Saida, "wyd.exe"), Path.Combine(servida, "wyd.exe"));
             Directory.CreateDirectory(Path.Combine(servida, "dados"));
-            var dados = new byte[400000];
-            new Random(1).NextBytes(dados);
-            File.WriteAllBytes(Path.Combine(servida, "dados", "mapa.bin"), dados);
-            File.WriteAllText(Path.Combine(servida, "Ação nova.txt"), "olá");
+            File.WriteAllText(Path.Combine(servida, "dados", "Ação nova.txt"), "olá");
             string cliente = Pastas.Instalada();
 
             string url;
